@@ -94,7 +94,7 @@ public sealed class GameDisplaySettings
         // Each match becomes a pair of body and line terminator, so joining the pairs restores the
         // text exactly. The final empty match is dropped, so "a\r\nb" gives ("a","\r\n") and
         // ("b","").
-        var lines = Regex.Matches(text, @"([^\r\n]*)(\r\n|\r|\n|$)").Where(static match => match.Length > 0).Select(static match => (Body: match.Groups[1].Value, Newline: match.Groups[2].Value)).ToList();
+        var lines = Regex.Matches(text, @"([^\r\n]*)(\r\n|\r|\n|$)").Cast<Match>().Where(static match => match.Length > 0).Select(static match => (Body: match.Groups[1].Value, Newline: match.Groups[2].Value)).ToList();
         // A default tuple has a null Newline, so a file without any terminator falls back to the
         // platform's.
         string newline = lines.FirstOrDefault(static line => line.Newline.Length > 0).Newline ?? Environment.NewLine;
