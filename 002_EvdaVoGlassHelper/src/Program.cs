@@ -7,6 +7,6 @@ internal static class Program
     {
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
-        Application.Run(new GlassEditorForm());
+        Application.Run(new GlassHelperForm());
     }
 }
