@@ -111,8 +111,8 @@ internal sealed class StandInGame : IGlassMemoryWriter
         ulong cameraManager = Object("PlayerCameraManager", cameraManagerClass, level, 0xA0);
         ulong pov = cameraManager + 0x40 + 16;
         PutDoubles(pov, 0, 0, 150);
-        PutSingle(pov + 48, 90);
-        PutSingle(pov + 52, 16f / 9);
+        WriteFloat(pov + 48, 90);
+        WriteFloat(pov + 52, 16f / 9);
 
         ulong transient = Object("/Engine/Transient", packageClass, 0);
         // Class default objects carry flag 0x10, so FindInstances skips them.
@@ -131,7 +131,7 @@ internal sealed class StandInGame : IGlassMemoryWriter
             ulong glass = Object("BCS_Glass", glassClass, level, 0x50, number: i + 1);
             ulong root = Object("DefaultSceneRoot", sceneComponentClass, glass, 0x50);
             Put(glass + 0x30, root, 8);
-            PutSingle(glass + 0x40, alcohol[i]);
+            WriteFloat(glass + 0x40, alcohol[i]);
             PutDoubles(root + 0x30, locations[i].Item1, locations[i].Item2, locations[i].Item3);
             PutDoubles(points + (ulong)i * 24, locations[i].Item1, locations[i].Item2, locations[i].Item3);
             Put(actors + (ulong)(i + 1) * 8, glass, 8);
@@ -166,8 +166,6 @@ internal sealed class StandInGame : IGlassMemoryWriter
     {
         for (int i = 0; i < size; i++) memory[(int)(address - Base) + i] = (byte)(value >> (8 * i));
     }
-
-    private void PutSingle(ulong address, float value) => Write(address, BitConverter.GetBytes(value));
 
     private void PutDoubles(ulong address, double x, double y, double z)
     {
