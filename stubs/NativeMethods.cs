@@ -1,32 +1,19 @@
 /*
  * Stand-in for Windows and the running game, compiled instead of src/NativeMethods.cs in builds
- * made with -p:StandIn=true, where user32 and kernel32 can't load. It has the same members. The
- * game starts a few seconds after the program first looks for its window: a plain form, titled as
- * a stand-in, shown in exclusive fullscreen over a fixed monitor area on the right of the screen.
- * Window calls answer from that form; Alt+Enter toggles it between exclusive fullscreen and a
- * framed window and writes FullscreenMode (0 or 2) into the game's memory, a StandInGame, which
- * the process calls read and write.
+ * made with -p:StandIn=true, where user32 and kernel32 can't load. It has the same calls and
+ * takes the values and structures of src/NativeMethods.Values.cs. The game starts a few seconds
+ * after the program first looks for its window: a plain form, titled as a stand-in, shown in
+ * exclusive fullscreen over a fixed monitor area on the right of the screen. Window calls answer
+ * from that form; Alt+Enter toggles it between exclusive fullscreen and a framed window and
+ * writes FullscreenMode (0 or 2) into the game's memory, a StandInGame, which the process calls
+ * read and write.
  */
 using EvdaVo.GlassHelper.Core;
 
 namespace EvdaVo.GlassHelper;
 
-internal static class NativeMethods
+internal static partial class NativeMethods
 {
-    internal const int GWL_STYLE = -16;
-    internal const long WS_CAPTION = 0x00C00000, WS_THICKFRAME = 0x00040000;
-    internal const uint SWP_NOZORDER = 0x0004, SWP_NOOWNERZORDER = 0x0200, SWP_FRAMECHANGED = 0x0020;
-    internal const uint MONITOR_DEFAULTTONEAREST = 2;
-    internal const uint KEYEVENTF_KEYUP = 0x0002;
-    internal const int VK_LBUTTON = 0x01, VK_RBUTTON = 0x02, VK_MBUTTON = 0x04, VK_SHIFT = 0x10, VK_CONTROL = 0x11, VK_MENU = 0x12, VK_LWIN = 0x5B, VK_RWIN = 0x5C, VK_RETURN = 0x0D;
-    internal const uint PROCESS_VM_OPERATION = 0x0008, PROCESS_VM_READ = 0x0010, PROCESS_VM_WRITE = 0x0020, PROCESS_QUERY_INFORMATION = 0x0400;
-
-    internal struct RECT { public int Left, Top, Right, Bottom; }
-
-    internal struct POINT { public int X, Y; }
-
-    internal struct MONITORINFO { public int cbSize; public RECT rcMonitor, rcWork; public uint dwFlags; }
-
     private static readonly Rectangle Monitor = new(576, 0, 1024, 576);
     private static readonly TimeSpan StartDelay = TimeSpan.FromSeconds(3);
     private static readonly StandInGame Game = new();
