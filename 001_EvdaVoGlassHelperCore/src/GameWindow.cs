@@ -46,7 +46,7 @@ public sealed class BorderlessWindowSession
         {
             current = handle;
             previous = null;
-            completed = frameRequested = false;
+            completed = frameRequested = toggleRequested = false;
         }
         var state = window.Inspect(handle);
         if (state is null || !state.Visible || state.Minimized)
@@ -163,6 +163,8 @@ public sealed class BoundedSessionLog : TextWriter
         file.Write(bytes);
         file.Flush();
     }
+    public override void Write(char value) => Write(value.ToString());
+    public override void Write(char[] buffer, int index, int count) => Write(new string(buffer, index, count));
 
     /// <summary>
     /// Keeps at most budget bytes from the end and drops any partial first line. Example: file

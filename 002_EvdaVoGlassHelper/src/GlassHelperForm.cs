@@ -23,6 +23,7 @@ public partial class GlassHelperForm : Form
     private GameProcess? process;
     private Task<EngineGlobals>? locating;
     private GameReader? reader;
+    private IntPtr attachedWindow;
     private TimeSpan attachAt;
     private bool settingsDone;
     private string settingsLine = "", attachLine = "";
@@ -87,6 +88,15 @@ public partial class GlassHelperForm : Form
             if (!settingsDone) settingsLine = EnsureSettings(token);
             lines.Add(settingsLine);
             IntPtr window = Win32GameWindow.Find();
+            if (window != attachedWindow)
+            {
+                // A closed or restarted game leaves nothing to read in the process opened before.
+                attachedWindow = window;
+                process?.Dispose();
+                process = null;
+                locating = null;
+                reader = null;
+            }
             if (window != IntPtr.Zero && reader is null) Attach(window, token);
             if (attachLine.Length > 0) lines.Add(attachLine);
             lines.Add(windowSession.Tick(window, reader?.ReadWindowMode(), clock.Elapsed, token));

@@ -18,8 +18,8 @@ public sealed class BorderlessWindowSessionTests
         public void ApplyBorderless(IntPtr window, WindowArea monitor) => Borderless++;
     }
 
-    private static string Tick(BorderlessWindowSession session, GameWindowMode? mode, double seconds) =>
-        session.Tick(1, mode, TimeSpan.FromSeconds(seconds), CancellationToken.None);
+    private static string Tick(BorderlessWindowSession session, GameWindowMode? mode, double seconds, nint handle = 1) =>
+        session.Tick(handle, mode, TimeSpan.FromSeconds(seconds), CancellationToken.None);
 
     [Fact]
     public void LeavesExclusiveFullscreenThenAppliesBorderless()
@@ -35,6 +35,11 @@ public sealed class BorderlessWindowSessionTests
         window.State = Fullscreen;
         Assert.Equal("Live display: borderless window covers the current monitor. No restart is needed.", Tick(session, GameWindowMode.Borderless, 12));
         Assert.Equal((1, 1), (window.Toggles, window.Borderless));
+
+        // The game restarts in exclusive fullscreen: its new window gets a toggle of its own.
+        Assert.EndsWith("settle...", Tick(session, GameWindowMode.ExclusiveFullscreen, 30, handle: 2));
+        Assert.EndsWith("Waiting for windowed mode...", Tick(session, GameWindowMode.ExclusiveFullscreen, 30.5, handle: 2));
+        Assert.Equal(2, window.Toggles);
     }
 
     [Fact]

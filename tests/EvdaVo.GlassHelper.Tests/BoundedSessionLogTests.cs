@@ -20,6 +20,22 @@ public sealed class BoundedSessionLogTests
     }
 
     [Fact]
+    public void KeepsCharactersCharArraysAndLineBreaks()
+    {
+        string path = Path.GetTempFileName();
+        using (var log = new BoundedSessionLog(path, 1000, 400))
+        {
+            log.Write('a');
+            log.Write("b\U0001F37A".ToCharArray());
+            log.WriteLine();
+            log.WriteLine("c");
+        }
+        var text = File.ReadAllText(path);
+        File.Delete(path);
+        Assert.Equal("ab\U0001F37A" + Environment.NewLine + "c" + Environment.NewLine, text);
+    }
+
+    [Fact]
     public void KeepsTheTailOfAnOversizedEntryBehindTheMarker()
     {
         string path = Path.GetTempFileName();
