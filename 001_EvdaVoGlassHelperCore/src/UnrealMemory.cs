@@ -16,16 +16,16 @@ public sealed class UnrealMemory
     /// <summary>
     /// Reader passed to the constructor; every read in this class goes through it.
     /// </summary>
-    private IMemoryReader ck;
+    private readonly IMemoryReader memory;
     /// <summary>
     /// Name pool, object registry and name length shift, normally produced by Locate; fixed for the
     /// life of this instance.
     /// </summary>
-    private EngineGlobals cl;
+    private readonly EngineGlobals globals;
     public UnrealMemory(IMemoryReader memory, EngineGlobals globals)
     {
-        ck = memory;
-        cl = globals;
+        this.memory = memory;
+        this.globals = globals;
     }
 
     /// <summary>
@@ -65,10 +65,10 @@ public sealed class UnrealMemory
             int size = BinaryPrimitives.ReadInt32LittleEndian(header.AsSpan(section + 8));
             uint rva = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(section + 12));
             uint flags = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(section + 36));
-            const uint macReadExecute = 0x20000000;
-            // Sections must have the write bit set and the macReadExecute bit clear. Sizes under
+            const uint memoryExecute = 0x20000000;
+            // Sections must have the write bit set and the execute bit clear. Sizes under
             // 32 or over 64 MiB are skipped, so one read per section stays bounded.
-            bool writableData = (flags & 0x80000000) != 0 && (flags & macReadExecute) == 0;
+            bool writableData = (flags & 0x80000000) != 0 && (flags & memoryExecute) == 0;
             if (!writableData || size < 32 || size > 64 * 1024 * 1024)
                 continue;
 
@@ -170,7 +170,7 @@ public sealed class UnrealMemory
         get
         {
             // Re-read on every access, so it follows the live registry.
-            int count = MemoryValues.Int32(ck, cl.ObjectArray + 8);
+            int count = MemoryValues.Int32(memory, globals.ObjectArray + 8);
             if (count is < 0 or > 16_000_000)
                 throw new InvalidDataException("Invalid object registry size.");
             return count;
@@ -189,14 +189,14 @@ public sealed class UnrealMemory
             throw new InvalidDataException("Invalid engine name index.");
         if (names.TryGetValue(index, out string? cached))
             return cached;
-        ulong block = MemoryValues.Pointer(ck, cl.NamePool + 16 + ((ulong)index >> 16) * 8);
+        ulong block = MemoryValues.Pointer(memory, globals.NamePool + 16 + ((ulong)index >> 16) * 8);
         ulong entry = block + (uint)(index & 0xFFFF) * 2;
-        ushort header = BinaryPrimitives.ReadUInt16LittleEndian(ck.Read(entry, 2));
-        int length = header >> cl.NameLengthShift;
+        ushort header = BinaryPrimitives.ReadUInt16LittleEndian(memory.Read(entry, 2));
+        int length = header >> globals.NameLengthShift;
         if (length is < 1 or > 1023)
             throw new InvalidDataException("Invalid engine name length.");
         bool encodedUnicode = (header & 1) != 0;
-        var bytes = ck.Read(entry + 2, length * (encodedUnicode ? 2 : 1));
+        var bytes = memory.Read(entry + 2, length * (encodedUnicode ? 2 : 1));
         string value = (encodedUnicode ? System.Text.Encoding.Unicode : System.Text.Encoding.UTF8).GetString(bytes);
         names[index] = value;
         return value;
@@ -212,30 +212,30 @@ public sealed class UnrealMemory
     public string ObjectName(ulong address)
     {
         // The name index sits at object + 24.
-        return Name(MemoryValues.Int32(ck, address + 24));
+        return Name(MemoryValues.Int32(memory, address + 24));
     }
 
     public string ObjectId(ulong address)
     {
         // Joins the name, the registry index at +12 and the value at +28 with colons.
-        return ObjectName(address) + ":" + MemoryValues.Int32(ck, address + 12) + ":" + MemoryValues.Int32(ck, address + 28);
+        return ObjectName(address) + ":" + MemoryValues.Int32(memory, address + 12) + ":" + MemoryValues.Int32(memory, address + 28);
     }
 
     public ulong Class(ulong address)
     {
-        return MemoryValues.Pointer(ck, address + 16);
+        return MemoryValues.Pointer(memory, address + 16);
     }
 
     public ulong Outer(ulong address)
     {
-        return MemoryValues.Pointer(ck, address + 32);
+        return MemoryValues.Pointer(memory, address + 32);
     }
 
     private long Identity(ulong address)
     {
         // Packs the registry index at +12 into the high half and the name index at +24 into the
         // low half. The (uint) cast stops sign extension from overwriting the high half.
-        return ((long)MemoryValues.Int32(ck, address + 12) << 32) | (uint)MemoryValues.Int32(ck, address + 24);
+        return ((long)MemoryValues.Int32(memory, address + 12) << 32) | (uint)MemoryValues.Int32(memory, address + 24);
     }
 
     /// <summary>
@@ -247,13 +247,13 @@ public sealed class UnrealMemory
     {
         if (!MemoryValues.IsPointer(address))
             return false;
-        int index = MemoryValues.Int32(ck, address + 12);
-        if (index < 0 || index >= ObjectCount || (MemoryValues.Int32(ck, address + 8) & (0x00008000 | 0x00010000)) != 0)
+        int index = MemoryValues.Int32(memory, address + 12);
+        if (index < 0 || index >= ObjectCount || (MemoryValues.Int32(memory, address + 8) & (0x00008000 | 0x00010000)) != 0)
             return false;
 
-        ulong table = MemoryValues.Pointer(ck, cl.ObjectArray);
-        ulong block = MemoryValues.Pointer(ck, table + (ulong)(index / 65536) * 8);
-        return MemoryValues.Pointer(ck, block + (ulong)(index % 65536) * 24 + 8) == address;
+        ulong table = MemoryValues.Pointer(memory, globals.ObjectArray);
+        ulong block = MemoryValues.Pointer(memory, table + (ulong)(index / 65536) * 8);
+        return MemoryValues.Pointer(memory, block + (ulong)(index % 65536) * 24 + 8) == address;
     }
 
     public bool IsA(ulong address, string className)
@@ -269,7 +269,7 @@ public sealed class UnrealMemory
             for (int depth = 0; MemoryValues.IsPointer(current) && depth < 64; depth++)
             {
                 chain.Add(ObjectName(current));
-                current = MemoryValues.Pointer(ck, current + 64);
+                current = MemoryValues.Pointer(memory, current + 64);
             }
 
             cached = (stamp, chain.ToArray());
@@ -287,23 +287,23 @@ public sealed class UnrealMemory
     {
         var results = new List<ulong>();
         int count = ObjectCount;
-        ulong table = MemoryValues.Pointer(ck, cl.ObjectArray);
+        ulong table = MemoryValues.Pointer(memory, globals.ObjectArray);
         for (int index = 0; index < count; index += 65536)
         {
-            ulong block = MemoryValues.Pointer(ck, table + (ulong)(index / 65536) * 8);
+            ulong block = MemoryValues.Pointer(memory, table + (ulong)(index / 65536) * 8);
             // The last chunk is partial: count 150000 gives 65536, 65536, then 18928 elements.
             int visible = Math.Min(65536, count - index);
-            var span = ck.Read(block, visible * 24);
+            var elements = memory.Read(block, visible * 24);
             for (int i = 0; i < visible; i++)
             {
                 // Cancellation is polled every 256 elements.
                 if ((i & 0xFF) == 0) cancellationToken.ThrowIfCancellationRequested();
-                ulong item = BinaryPrimitives.ReadUInt64LittleEndian(span.AsSpan(i * 24 + 8));
+                ulong item = BinaryPrimitives.ReadUInt64LittleEndian(elements.AsSpan(i * 24 + 8));
                 if (!MemoryValues.IsPointer(item))
                     continue;
                 try
                 {
-                    if ((MemoryValues.Int32(ck, item + 8) & (0x00008000 | 0x00010000 | 0x00000010)) == 0 && IsA(item, className))
+                    if ((MemoryValues.Int32(memory, item + 8) & (0x00008000 | 0x00010000 | 0x00000010)) == 0 && IsA(item, className))
                         results.Add(item);
                 }
                 catch (Exception exception) when (exception is IOException or InvalidDataException)
@@ -333,21 +333,21 @@ public sealed class UnrealMemory
             ulong current = type;
             for (int depth = 0; MemoryValues.IsPointer(current) && depth < 64; depth++)
             {
-                ulong cursor = MemoryValues.Pointer(ck, current + 80);
+                ulong cursor = MemoryValues.Pointer(memory, current + 80);
                 var seen = new HashSet<ulong>();
                 // seen ends cyclic lists and caps each class at 2048 properties.
                 while (MemoryValues.IsPointer(cursor) && seen.Add(cursor) && seen.Count <= 2048)
                 {
-                    string property = Name(MemoryValues.Int32(ck, cursor + 32));
-                    int offset = MemoryValues.Int32(ck, cursor + 68);
-                    int size = MemoryValues.Int32(ck, cursor + 52);
+                    string property = Name(MemoryValues.Int32(memory, cursor + 32));
+                    int offset = MemoryValues.Int32(memory, cursor + 68);
+                    int size = MemoryValues.Int32(memory, cursor + 52);
                     if (offset is < 0 or > 1_048_576 || size is < 1 or > 1_048_576)
                         throw new InvalidDataException("Unsupported reflected property layout.");
-                    string kind = Name(MemoryValues.Int32(ck, MemoryValues.Pointer(ck, cursor + 8) + 8));
+                    string kind = Name(MemoryValues.Int32(memory, MemoryValues.Pointer(memory, cursor + 8) + 8));
                     fields.TryAdd(property, new ReflectedField(offset, size, kind, cursor));
-                    cursor = MemoryValues.Pointer(ck, cursor + 24);
+                    cursor = MemoryValues.Pointer(memory, cursor + 24);
                 }
-                current = MemoryValues.Pointer(ck, current + 64);
+                current = MemoryValues.Pointer(memory, current + 64);
             }
             cached = (stamp, fields);
             properties[type] = cached;
@@ -381,7 +381,7 @@ public sealed class UnrealMemory
         // validation.
         if (field.Kind != "ObjectProperty" || field.Size != 8)
             throw new InvalidDataException("Unsupported object field '" + name + "'.");
-        return MemoryValues.Pointer(ck, value.Address + (uint)field.Offset);
+        return MemoryValues.Pointer(memory, value.Address + (uint)field.Offset);
     }
 
     public ReflectedValue Struct(ReflectedValue value, string name)
@@ -391,7 +391,7 @@ public sealed class UnrealMemory
             throw new InvalidDataException("Unsupported struct field '" + name + "'.");
         // The result addresses the struct embedded in value, with its layout taken from metadata +
         // 112, so it can be passed back into Field.
-        return new ReflectedValue(value.Address + (uint)field.Offset, MemoryValues.Pointer(ck, field.Metadata + 112));
+        return new ReflectedValue(value.Address + (uint)field.Offset, MemoryValues.Pointer(memory, field.Metadata + 112));
     }
 
     public double Number(ReflectedValue value, string name)
@@ -402,10 +402,10 @@ public sealed class UnrealMemory
         // 255.
         double parsed = field.Kind switch
         {
-            "IntProperty" when field.Size == 4 => MemoryValues.Int32(ck, address),
-            "FloatProperty" when field.Size == 4 => MemoryValues.Float(ck, address),
-            "DoubleProperty" when field.Size == 8 => MemoryValues.Double(ck, address),
-            "ByteProperty" when field.Size == 1 => ck.Read(address, 1)[0],
+            "IntProperty" when field.Size == 4 => MemoryValues.Int32(memory, address),
+            "FloatProperty" when field.Size == 4 => MemoryValues.Float(memory, address),
+            "DoubleProperty" when field.Size == 8 => MemoryValues.Double(memory, address),
+            "ByteProperty" when field.Size == 1 => memory.Read(address, 1)[0],
             _ => throw new InvalidDataException("Unsupported numeric field '" + name + "'."),
         };
         if (!double.IsFinite(parsed))
@@ -421,10 +421,10 @@ public sealed class UnrealMemory
         // Metadata byte 1 is an extra byte offset and byte 2 the bit mask. With offset 0x40, byte
         // 1 = 1 and mask 0x04, bit 2 of the byte at +0x41 is tested. A zero mask always reads
         // false, so it throws.
-        var metadata = ck.Read(field.Metadata + 112, 4);
+        var metadata = memory.Read(field.Metadata + 112, 4);
         if (metadata[2] == 0)
             throw new InvalidDataException("Invalid boolean field mask.");
-        return (ck.Read(value.Address + (uint)field.Offset + metadata[1], 1)[0] & metadata[2]) != 0;
+        return (memory.Read(value.Address + (uint)field.Offset + metadata[1], 1)[0] & metadata[2]) != 0;
     }
 
     public Vector3D Vector(ReflectedValue value)
@@ -446,12 +446,12 @@ public sealed class UnrealMemory
 
         // The inner element property at metadata + 120 must be a StructProperty. Its size becomes
         // the stride, and its layout becomes each element's Type.
-        ulong inner = MemoryValues.Pointer(ck, field.Metadata + 120);
-        if (Name(MemoryValues.Int32(ck, MemoryValues.Pointer(ck, inner + 8) + 8)) != "StructProperty")
+        ulong inner = MemoryValues.Pointer(memory, field.Metadata + 120);
+        if (Name(MemoryValues.Int32(memory, MemoryValues.Pointer(memory, inner + 8) + 8)) != "StructProperty")
             throw new InvalidDataException("Unsupported array element in '" + name + "'.");
-        int elementSize = MemoryValues.Int32(ck, inner + 52);
-        ulong layout = MemoryValues.Pointer(ck, inner + 112);
-        var array = ck.Read(value.Address + (uint)field.Offset, 16);
+        int elementSize = MemoryValues.Int32(memory, inner + 52);
+        ulong layout = MemoryValues.Pointer(memory, inner + 112);
+        var array = memory.Read(value.Address + (uint)field.Offset, 16);
         ulong data = BinaryPrimitives.ReadUInt64LittleEndian(array);
         int count = BinaryPrimitives.ReadInt32LittleEndian(array.AsSpan(8));
         int capacity = BinaryPrimitives.ReadInt32LittleEndian(array.AsSpan(12));
@@ -475,7 +475,7 @@ public sealed class UnrealMemory
             throw new InvalidDataException("Unsupported array field '" + name + "'.");
         // Same header checks as Structures, but without an element-kind check; the pointers are
         // returned raw.
-        var array = ck.Read(value.Address + (uint)field.Offset, 16);
+        var array = memory.Read(value.Address + (uint)field.Offset, 16);
         ulong data = BinaryPrimitives.ReadUInt64LittleEndian(array);
         int count = BinaryPrimitives.ReadInt32LittleEndian(array.AsSpan(8));
         int capacity = BinaryPrimitives.ReadInt32LittleEndian(array.AsSpan(12));
@@ -484,7 +484,7 @@ public sealed class UnrealMemory
         // An empty array skips the data read, so a null data pointer is allowed.
         if (count == 0)
             return Array.Empty<ulong>();
-        var bytes = ck.Read(data, count * 8);
+        var bytes = memory.Read(data, count * 8);
         var result = new ulong[count];
         for (int i = 0; i < count; i++)
             result[i] = BinaryPrimitives.ReadUInt64LittleEndian(bytes.AsSpan(i * 8));
