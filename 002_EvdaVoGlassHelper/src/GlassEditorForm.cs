@@ -284,7 +284,7 @@ public partial class GlassEditorForm : Form
             var c = text[i];
             if (c < '0' || c > '9')
             {
-                if (i != 0 || text[i] != '-') return false;
+                if (i != 0 || c != '-') return false;
             }
         }
         return true;
@@ -384,12 +384,17 @@ public partial class GlassEditorForm : Form
             {
                 Close();
             }
-        }catch (Exception ex){if (!IsDisposed){
-            statusLabel.Text =
-                ex is OperationCanceledException
-                ? "Edit canceled. Reopen the current label to try again."
-                : ex.Message;
-        }}
+        }
+        catch (Exception ex)
+        {
+            if (!IsDisposed)
+            {
+                statusLabel.Text =
+                    ex is OperationCanceledException
+                    ? "Edit canceled. Reopen the current label to try again."
+                    : ex.Message;
+            }
+        }
         finally
         {
             // Re-enables the controls after a failure so the user can retry or cancel.
