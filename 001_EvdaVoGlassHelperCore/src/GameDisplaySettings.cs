@@ -4,10 +4,10 @@
  * and has SetBorderless rewrite the lines in memory. Before swapping in a temp file and keeping a
  * backup, it checks that the game is closed and that the file's bytes are unchanged.
  */
-namespace EvdaVo.GlassHelper.Core;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
+
+namespace EvdaVo.GlassHelper.Core;
 
 public sealed class GameDisplaySettings
 {
