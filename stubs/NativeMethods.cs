@@ -1,7 +1,7 @@
 /*
- * Stand-in for Windows and the running game, compiled instead of src/NativeMethods.cs in builds
- * made with -p:StandIn=true, where user32 and kernel32 can't load. It has the same calls and
- * takes the values and structures of src/NativeMethods.Values.cs. The game starts a few seconds
+ * Stand-in for Windows and the running game, compiled instead of the program's NativeMethods.cs
+ * in builds made with -p:StandIn=true, where user32 and kernel32 can't load. It has the same calls
+ * and takes the values and structures of its NativeMethods.Values.cs. The game starts a few seconds
  * after the program first looks for its window: a plain form, titled as a stand-in, shown in
  * exclusive fullscreen over a fixed monitor area on the right of the screen. Window calls answer
  * from that form; Alt+Enter toggles it between exclusive fullscreen and a framed window and
