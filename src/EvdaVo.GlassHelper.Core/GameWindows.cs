@@ -20,7 +20,7 @@ public enum DisplaySettingsStatus
 
 public interface IGameWindow
 {
-    GameWindowState Inspect(IntPtr window);
+    GameWindowState? Inspect(IntPtr window);
     void RequestWindowed(IntPtr window);
     void ApplyBorderless(IntPtr window, WindowArea monitor);
 }

@@ -22,13 +22,13 @@ internal sealed class Win32GameWindow : IGameWindow
     /// <summary>
     /// Null when the handle no longer names a window.
     /// </summary>
-    public GameWindowState Inspect(IntPtr window)
+    public GameWindowState? Inspect(IntPtr window)
     {
         var origin = new NativeMethods.POINT();
         var monitor = new NativeMethods.MONITORINFO { cbSize = System.Runtime.InteropServices.Marshal.SizeOf<NativeMethods.MONITORINFO>() };
         if (!NativeMethods.IsWindow(window) || !NativeMethods.GetClientRect(window, out var client) || !NativeMethods.ClientToScreen(window, ref origin)
             || !NativeMethods.GetMonitorInfo(NativeMethods.MonitorFromWindow(window, NativeMethods.MONITOR_DEFAULTTONEAREST), ref monitor))
-            return null!;
+            return null;
         long style = NativeMethods.GetWindowLongPtr(window, NativeMethods.GWL_STYLE).ToInt64();
         var area = monitor.rcMonitor;
         return new GameWindowState(

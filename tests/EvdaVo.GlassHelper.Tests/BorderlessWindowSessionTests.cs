@@ -13,7 +13,7 @@ public sealed class BorderlessWindowSessionTests
     {
         public GameWindowState? State = Fullscreen;
         public int Toggles, Borderless;
-        public GameWindowState Inspect(IntPtr window) => State!;
+        public GameWindowState? Inspect(IntPtr window) => State;
         public void RequestWindowed(IntPtr window) => Toggles++;
         public void ApplyBorderless(IntPtr window, WindowArea monitor) => Borderless++;
     }
